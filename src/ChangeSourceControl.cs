@@ -14,7 +14,6 @@ using System.Drawing;
 using SysaVia.PlasticVSPackage;
 
 using Codice.CM.Common;
-using Codice.Utils;
 
 using PlasticSCM.PlasticVSExtensibility.Commands;
 

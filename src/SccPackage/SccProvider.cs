@@ -22,10 +22,7 @@ using Task = System.Threading.Tasks.Task;
 
 using Codice.Client.Commands;
 using Codice.CM.Common;
-using Codice.Utils;
-using Codice.CM.Common.Merge;
 
-using SysaVia.CmdMessages;
 using SysaVia.PlasticVSPackage.SccPackage.UI;
 using SysaVia.PlasticVSPackage.SccPackage.UI.Panel;
 using SysaVia.PlasticVSPackage.SccPackage.UI.Panel.CommitModel;
@@ -572,7 +569,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             // workspace does not know.
             if (workspaceTreeNode != null)
             {
-                return (workspaceTreeNode.RevInfo.Type == EnumRevisionType.Dir);
+                return (workspaceTreeNode.RevInfo.Type == EnumRevisionType.Directory);
             }
 
             return Directory.Exists(nodeName);
@@ -725,13 +722,14 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
         private bool IsUnderPath(string container, string contained)
         {
-            // Everything after the last backslash is dropped, so a project file path like
-            // "C:\src\App\App.csproj" becomes "C:\src\App\" and any file under that folder counts
-            // as contained.
-            int index = container.LastIndexOf("\\") + 1;
+            // Everything after the last separator (a backslash, or the platform's own) is dropped,
+            // so a project file path like "C:\src\App\App.csproj" becomes "C:\src\App\" and any
+            // file under that folder counts as contained.
+            int index = Math.Max(container.LastIndexOf("\\"),
+                container.LastIndexOf(Path.DirectorySeparatorChar)) + 1;
             container = container.Substring(0, index);
 
-            // The prefix test is case-sensitive; if the container has no backslash the prefix is
+            // The prefix test is case-sensitive; if the container has no separator the prefix is
             // empty and every path matches.
             if (contained.StartsWith(container))
             {

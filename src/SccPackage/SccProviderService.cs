@@ -21,7 +21,7 @@ using SysaVia.PlasticVSPackage.SccPackage.UI;
 using SysaVia.PlasticVSPackage.SccPackage.UI.Annotate;
 using SysaVia.PlasticVSPackage.SccPackage.VisualStudio;
 
-using Constants = Microsoft.VisualStudio.OLE.Interop.Constants;
+using Constants = Microsoft.VisualStudio.VSConstants;
 using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 
 namespace SysaVia.PlasticVSPackage.SccPackage
@@ -205,7 +205,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
         public int GetCustomGlyphList(
             uint BaseIndex,
-            out uint pdwImageListHandle)
+            out IntPtr pdwImageListHandle)
         {
             // The image list is built only on the first call, so the base index from that call
             // stays in use and later calls return the same handle. The strip is cut into 7x16
@@ -220,7 +220,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 Image img = Resources.CustomGlyphs;
                 mCustomSccGlyphsImageList.Images.AddStrip(img);
             }
-            pdwImageListHandle = (uint)mCustomSccGlyphsImageList.Handle;
+            pdwImageListHandle = mCustomSccGlyphsImageList.Handle;
             return Constants.S_OK;
         }
 
@@ -877,8 +877,8 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             if (String.IsNullOrEmpty(path))
                 throw new ArgumentNullException("path");
 
-            // An absolute path needs a drive colon at index 1 followed by a backslash, or no colon
-            // at all and a leading double backslash. For example, "C:\a\b.cs" passes,
+            // A Windows absolute path needs a drive colon at index 1 followed by a backslash, or
+            // no colon at all and a leading double backslash. For example, "C:\a\b.cs" passes,
             // "\\srv\share\x.cs" passes, "C:\a:b" fails because its last colon is at index 4, and
             // "a\b.cs" fails.
             int idxDriveSep = path.LastIndexOf(':');
@@ -889,6 +889,10 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 return true;
 
             if ((idxDriveSep < 0) && path.StartsWith("\\\\", StringComparison.Ordinal))
+                return true;
+
+            // Where the platform's paths start at "/" (Linux), such a path is absolute too.
+            if ((Path.DirectorySeparatorChar == '/') && (path[0] == '/'))
                 return true;
 
             return false;
@@ -1876,7 +1880,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 return;
             // Binary files cannot be annotated and only get a message. A null result from the
             // annotate command ends quietly.
-            if (node.RevInfo.Type == EnumRevisionType.ertBinary)
+            if (node.RevInfo.Type == EnumRevisionType.Binary)
             {
                 MessageBox.Show(
                     UIServiceProvider.Get().GetDialogOwner(),

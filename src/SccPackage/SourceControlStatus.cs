@@ -1,0 +1,14 @@
+using System;
+
+namespace SysaVia.PlasticVSPackage.SccPackage
+{
+    /// <summary>
+    /// The status of a path as the provider shows it.
+    /// </summary>
+    public enum SourceControlStatus
+    {
+        scsUncontrolled,
+        scsCheckedIn,
+        scsCheckedOut
+    }
+}

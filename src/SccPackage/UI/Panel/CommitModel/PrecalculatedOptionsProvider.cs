@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+
+using SysaVia.PlasticVSPackage.SccPackage.UI;
+
+namespace SysaVia.PlasticVSPackage.SccPackage.UI.Panel.CommitModel
+{
+    /// <summary>
+    /// Commits the list given at creation, as computed by the caller from the selection.
+    /// </summary>
+    public class PrecalculatedOptionsProvider : ICommitOptionsProvider
+    {
+        public PrecalculatedOptionsProvider(IList<string> paths, SccProvider sccProvider)
+        {
+            mPaths = paths;
+        }
+
+        public IList<string> Paths
+        {
+            get { return mPaths; }
+        }
+
+        IList<string> mPaths;
+    }
+}

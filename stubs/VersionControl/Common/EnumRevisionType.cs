@@ -1,0 +1,12 @@
+// Working replacement for the version-control client: the kind of content an item holds.
+using System;
+
+namespace Codice.CM.Common
+{
+    public enum EnumRevisionType
+    {
+        Text,
+        Binary,
+        Directory
+    }
+}

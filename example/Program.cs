@@ -139,7 +139,7 @@ namespace Host
 
         /// <summary>
         /// Prints the dialog, then does what the next input line says ("click Yes", "row 2",
-        /// "check 1", "text name", "close"). The driver calls again while the dialog stays open.
+        /// "check 1", "close"). The driver calls again while the dialog stays open.
         /// </summary>
         static void AnswerDialog(Form dialog)
         {

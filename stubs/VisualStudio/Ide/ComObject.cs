@@ -3,7 +3,6 @@
 // package calls instead of every member of the interface.
 using System;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -28,6 +27,7 @@ namespace VisualStudio.Ide
         {
             mHandler = handler;
             mInterfaces = interfaces;
+            mHashCode = ++mLastHashCode;
         }
 
         public string TypeName
@@ -84,7 +84,8 @@ namespace VisualStudio.Ide
         }
 
         // The package keeps hierarchies as hashtable keys and compares them with ==, so identity
-        // is the proxy's own.
+        // is the proxy's own. Hash codes count up, so a hashtable lists its keys in the same
+        // order on every run (the package shows projects in that order).
         object InvokeObjectMethod(string name, object[] args)
         {
             switch (name)
@@ -92,7 +93,7 @@ namespace VisualStudio.Ide
                 case "Equals":
                     return ReferenceEquals(args[0], GetTransparentProxy());
                 case "GetHashCode":
-                    return RuntimeHelpers.GetHashCode(mHandler);
+                    return mHashCode;
                 case "ToString":
                     return mHandler.ToString();
                 default:
@@ -100,7 +101,10 @@ namespace VisualStudio.Ide
             }
         }
 
+        static int mLastHashCode;
+
         object mHandler;
         Type[] mInterfaces;
+        int mHashCode;
     }
 }

@@ -18,7 +18,12 @@ namespace VisualStudio.Ide
     /// </summary>
     public class DialogDriver
     {
-        public Action<Form> Handler { get; set; }
+        // Null cancels every dialog, since nobody could answer it.
+        public Action<Form> Handler
+        {
+            get { return mHandler; }
+            set { mHandler = value; }
+        }
 
         internal void Start()
         {
@@ -68,11 +73,10 @@ namespace VisualStudio.Ide
 
                 try
                 {
-                    // With no handler nobody could ever answer, so the dialog is cancelled.
-                    if (Handler == null)
+                    if (mHandler == null)
                         form.DialogResult = DialogResult.Cancel;
                     else
-                        Handler(form);
+                        mHandler(form);
                 }
                 catch (Exception ex)
                 {
@@ -83,7 +87,7 @@ namespace VisualStudio.Ide
         }
 
         /// <summary>
-        /// The dialog as text: "dialog: caption: message", then its visible labels, boxes, rows
+        /// The dialog as text: "dialog: caption: message", then its visible labels, list rows
         /// and buttons, one a line.
         /// </summary>
         public static string Describe(Form form)
@@ -114,20 +118,10 @@ namespace VisualStudio.Ide
                 if (!control.Visible)
                     continue;
 
-                if (control is ButtonBase && !(control is CheckBox) && !(control is RadioButton))
-                {
-                    string name = control.Text.Replace("&", "");
-                    buttons.Add(control.Enabled ? "[" + name + "]" : "(" + name + ")");
-                }
-                else if (control is CheckBox)
-                    text.Append("\n  " + (((CheckBox)control).Checked ? "[x] " : "[ ] ") + control.Text);
-                else if (control is RadioButton)
-                    text.Append("\n  " + (((RadioButton)control).Checked ? "(x) " : "( ) ") + control.Text);
-                else if (control is Label || control is TextBoxBase)
-                {
-                    if (control.Text.Length > 0)
-                        text.Append("\n  " + control.Text.Replace("\n", " ").Replace("\r", ""));
-                }
+                if (control is Button)
+                    buttons.Add(ButtonText(control.Text, control.Enabled));
+                else if (control is Label && control.Text.Length > 0)
+                    text.Append("\n  " + control.Text.Replace("\n", " ").Replace("\r", ""));
                 else if (control is ListView)
                     DescribeRows((ListView)control, text);
                 else if (control is DataGridView)
@@ -139,7 +133,7 @@ namespace VisualStudio.Ide
                     foreach (ToolStripItem item in ((ToolStrip)control).Items)
                     {
                         if (item is ToolStripButton && item.Available)
-                            buttons.Add(item.Enabled ? "[" + item.Text.Replace("&", "") + "]" : "(" + item.Text.Replace("&", "") + ")");
+                            buttons.Add(ButtonText(item.Text, item.Enabled));
                         else if (item is ToolStripLabel && item.Available && item.Text.Length > 0)
                             text.Append("\n  " + item.Text);
                     }
@@ -147,6 +141,13 @@ namespace VisualStudio.Ide
 
                 DescribeControls(control, text, buttons);
             }
+        }
+
+        // "(name)" for a disabled button.
+        static string ButtonText(string text, bool enabled)
+        {
+            string name = text.Replace("&", "");
+            return enabled ? "[" + name + "]" : "(" + name + ")";
         }
 
         // Rows are numbered from 1; "*" marks a selected row.
@@ -194,8 +195,7 @@ namespace VisualStudio.Ide
 
         /// <summary>
         /// Does what an answer line says: "click &lt;button text&gt;", "row &lt;n&gt;" (select it),
-        /// "check &lt;n&gt;", "uncheck &lt;n&gt;", "text &lt;value&gt;" (into the first text box) or
-        /// "close". Rows count from 1 in the first list of the form. False when the line says
+        /// "check &lt;n&gt;", "uncheck &lt;n&gt;" or "close". Rows count from 1 in the first list of the form. False when the line says
         /// nothing this form can do.
         /// </summary>
         public static bool Answer(Form form, string line)
@@ -211,21 +211,11 @@ namespace VisualStudio.Ide
             }
             if (verb == "click")
             {
-                ButtonBase button = All<ButtonBase>(form).FirstOrDefault(b => b.Visible && b.Enabled
+                Button button = All<Button>(form).FirstOrDefault(b => b.Visible && b.Enabled
                     && string.Equals(b.Text.Replace("&", ""), arg, StringComparison.OrdinalIgnoreCase));
-                if (button is Button)
+                if (button != null)
                 {
-                    ((Button)button).PerformClick();
-                    return true;
-                }
-                if (button is CheckBox)
-                {
-                    ((CheckBox)button).Checked = !((CheckBox)button).Checked;
-                    return true;
-                }
-                if (button is RadioButton)
-                {
-                    ((RadioButton)button).Checked = true;
+                    button.PerformClick();
                     return true;
                 }
 
@@ -238,15 +228,6 @@ namespace VisualStudio.Ide
                 item.PerformClick();
                 return true;
             }
-            if (verb == "text")
-            {
-                TextBoxBase box = All<TextBoxBase>(form).FirstOrDefault(b => b.Visible);
-                if (box == null)
-                    return false;
-                box.Text = arg;
-                return true;
-            }
-
             int row;
             if (!int.TryParse(arg, out row) || (verb != "row" && verb != "check" && verb != "uncheck"))
                 return false;
@@ -316,6 +297,7 @@ namespace VisualStudio.Ide
             }
         }
 
+        Action<Form> mHandler;
         Timer mTimer;
         int mDepth;
         Form mPosted;

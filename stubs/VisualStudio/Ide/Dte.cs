@@ -1,6 +1,7 @@
 // Stand-in for the IDE (Visual Studio): its automation object (SDTE / EnvDTE.DTE), of which the
 // package uses ItemOperations.OpenFile and the OLE IServiceProvider the object also is.
 using System;
+using System.IO;
 
 using EnvDTE;
 using Microsoft.VisualStudio.Shell.Interop;
@@ -29,6 +30,9 @@ namespace VisualStudio.Ide
         // automation window object is made for it.
         public Window OpenFile(string FileName, string ViewKind)
         {
+            if (!File.Exists(FileName))
+                throw new FileNotFoundException("No file " + FileName, FileName);
+
             mHost.Documents.OpenText(FileName);
             return null;
         }

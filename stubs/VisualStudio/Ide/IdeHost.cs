@@ -30,8 +30,8 @@ namespace VisualStudio.Ide
     {
         public IdeHost()
         {
-            Output = Console.Out;
-            Dialogs = new DialogDriver();
+            mOutput = Console.Out;
+            mDialogs = new DialogDriver();
             mSolution = new Solution(this);
             mDocuments = new Documents(this);
             mShell = new Shell(this);
@@ -55,9 +55,16 @@ namespace VisualStudio.Ide
         }
 
         // Where the IDE itself reports: windows the package opened, reloaded files.
-        public TextWriter Output { get; set; }
+        public TextWriter Output
+        {
+            get { return mOutput; }
+            set { mOutput = value; }
+        }
 
-        public DialogDriver Dialogs { get; private set; }
+        public DialogDriver Dialogs
+        {
+            get { return mDialogs; }
+        }
 
         public object Package
         {
@@ -637,6 +644,8 @@ namespace VisualStudio.Ide
         // The first index after the IDE's own state icons.
         const uint CustomGlyphBase = (uint)VsStateIcon.STATEICON_MAXINDEX;
 
+        TextWriter mOutput;
+        DialogDriver mDialogs;
         Solution mSolution;
         Documents mDocuments;
         Shell mShell;

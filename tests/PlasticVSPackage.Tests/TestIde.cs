@@ -18,14 +18,18 @@ namespace PlasticVSPackage.Tests
     /// <summary>
     /// A solution of two C# projects (App with Program.cs, Lib with Lib.cs) in a fresh folder, a
     /// fresh repository store, and the IDE stand-in with the package sited in it, the solution
-    /// open and the provider active. The folder is outside the temp folder, which the package
-    /// leaves alone on edit and save.
+    /// open and the provider active.
     /// </summary>
     class TestIde : IDisposable
     {
         public TestIde(bool open = true)
         {
-            Root = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work", Guid.NewGuid().ToString("N"));
+            // The package leaves files under the temp folder alone on edit and save, so tests run
+            // from there (a clone under /tmp) make their solution under the home folder instead.
+            string baseFolder = AppDomain.CurrentDomain.BaseDirectory;
+            if (baseFolder.StartsWith(Path.GetTempPath(), StringComparison.OrdinalIgnoreCase))
+                baseFolder = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+            Root = Path.Combine(baseFolder, ".plasticvspackage-tests", Guid.NewGuid().ToString("N"));
             Folder = Path.Combine(Root, "Sol");
             Store = Path.Combine(Root, "store");
             Directory.CreateDirectory(Store);

@@ -1,12 +1,17 @@
 using Microsoft.VisualStudio.OLE.Interop;
 using Xunit;
 
+using SysaVia.PlasticVSPackage.SccPackage;
+using SysaVia.PlasticVSPackage.SccPackage.Editors;
+using SysaVia.PlasticVSPackage.SccPackage.VisualStudio;
+
 namespace PlasticVSPackage.Tests
 {
     public class StartTests
     {
-        // Initialize registers the provider, binds the commands, registers the editor factory and
-        // the idle component, and hands the package to the GUI library, all without a dialog.
+        // Initialize registers the provider (the fixture activates it through the IDE), binds the
+        // commands, registers the editor factory and the idle component, and hands the package to
+        // the GUI library, all without a dialog.
         [Fact]
         public void SitingThePackageRegistersTheProviderAndBindsTheCommands()
         {
@@ -14,11 +19,19 @@ namespace PlasticVSPackage.Tests
             {
                 Assert.Empty(test.Dialogs);
                 Assert.Contains("gui: InitializePackage", test.Gui.ToString());
-                Assert.Contains("gui: RegisterOpenFileHandler", test.Gui.ToString());
 
-                test.Ide.Select("App/Program.cs");
-                Assert.Equal((uint)OLECMDF.OLECMDF_SUPPORTED, test.Flags("Checkout") & (uint)OLECMDF.OLECMDF_SUPPORTED);
-                Assert.Equal(0, test.Ide.Idle());
+                System.IServiceProvider services = test.Package;
+                Assert.NotNull(services.GetService(typeof(SccProviderService)));
+                Assert.NotNull(services.GetService(typeof(IPlasticEditorFactory)));
+
+                test.Ide.Select("solution");
+                Assert.Equal((uint)(OLECMDF.OLECMDF_SUPPORTED | OLECMDF.OLECMDF_ENABLED), test.Flags("AddToSourceControl"));
+                Assert.Equal(0, test.Ide.Run("RefreshStatus"));
+
+                bool ran = false;
+                ((ICommandService)services.GetService(typeof(ICommandService))).Post(() => ran = true);
+                test.Ide.Idle();
+                Assert.True(ran);
             }
         }
     }

@@ -1,5 +1,3 @@
-using System;
-
 namespace SysaVia.PlasticVSPackage
 {
     /// <summary>

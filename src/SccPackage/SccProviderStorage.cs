@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using Codice.CM.Common;
-using PlasticSCM.PlasticVSExtensibility.Commands;
 
 using SysaVia.PlasticVSPackage.SccPackage.UI;
 

@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using VisualStudio.Ide;
 using Xunit;
 
-using SysaVia.PlasticVSPackage;
-
 // The package, the IDE stand-in, the GUI stand-in's output and the repository store setting are
 // process-wide, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

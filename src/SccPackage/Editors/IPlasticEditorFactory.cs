@@ -1,5 +1,3 @@
-using System;
-
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace SysaVia.PlasticVSPackage.SccPackage.Editors

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace SysaVia.PlasticVSPackage.SccPackage.UI

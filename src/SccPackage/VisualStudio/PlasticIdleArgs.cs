@@ -4,21 +4,10 @@ namespace SysaVia.PlasticVSPackage.SccPackage.VisualStudio
 {
     public class PlasticIdleArgs : EventArgs
     {
-        // The flags are the IDE's idle flags (OLEIDLEF), telling periodic from other idle time.
+        // The sender and the IDE's idle flags (OLEIDLEF) come from the package's FDoIdle; the
+        // processors need neither.
         public PlasticIdleArgs(object sender, int flags)
         {
-            mSender = sender;
-            mFlags = flags;
-        }
-
-        public object Sender
-        {
-            get { return mSender; }
-        }
-
-        public int Flags
-        {
-            get { return mFlags; }
         }
 
         // True when the processor has no more work for now.
@@ -28,8 +17,6 @@ namespace SysaVia.PlasticVSPackage.SccPackage.VisualStudio
             set { mDone = value; }
         }
 
-        object mSender;
-        int mFlags;
         bool mDone;
     }
 }

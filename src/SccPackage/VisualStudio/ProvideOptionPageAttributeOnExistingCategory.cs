@@ -11,46 +11,11 @@ namespace SysaVia.PlasticVSPackage.SccPackage.VisualStudio
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class ProvideOptionPageAttributeOnExistingCategory : RegistrationAttribute
     {
-        // The resource ids name the localized category and page texts in the package.
+        // The resource ids name the localized category and page texts in the package. Nothing
+        // reads the values back: no registration runs on these machines.
         public ProvideOptionPageAttributeOnExistingCategory(Type pageType,
             string categoryName, string pageName, short categoryResourceID, short pageNameResourceID)
         {
-            mPageType = pageType;
-            mCategoryName = categoryName;
-            mPageName = pageName;
-            mCategoryResourceID = categoryResourceID;
-            mPageNameResourceID = pageNameResourceID;
         }
-
-        public Type PageType
-        {
-            get { return mPageType; }
-        }
-
-        public string CategoryName
-        {
-            get { return mCategoryName; }
-        }
-
-        public string PageName
-        {
-            get { return mPageName; }
-        }
-
-        public short CategoryResourceID
-        {
-            get { return mCategoryResourceID; }
-        }
-
-        public short PageNameResourceID
-        {
-            get { return mPageNameResourceID; }
-        }
-
-        Type mPageType;
-        string mCategoryName;
-        string mPageName;
-        short mCategoryResourceID;
-        short mPageNameResourceID;
     }
 }

@@ -11,24 +11,10 @@ namespace SysaVia.PlasticVSPackage.SccPackage.VisualStudio
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
     public sealed class ProvideSourceControlProviderAttribute : RegistrationAttribute
     {
-        // uiName may be a "#id" reference to a string resource of the package.
+        // uiName may be a "#id" reference to a string resource of the package. Nothing reads
+        // the values back: no registration runs on these machines.
         public ProvideSourceControlProviderAttribute(string regName, string uiName)
         {
-            mRegName = regName;
-            mUIName = uiName;
         }
-
-        public string RegName
-        {
-            get { return mRegName; }
-        }
-
-        public string UIName
-        {
-            get { return mUIName; }
-        }
-
-        string mRegName;
-        string mUIName;
     }
 }

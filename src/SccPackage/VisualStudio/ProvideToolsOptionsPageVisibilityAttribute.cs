@@ -11,31 +11,10 @@ namespace SysaVia.PlasticVSPackage.SccPackage.VisualStudio
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class ProvideToolsOptionsPageVisibilityAttribute : RegistrationAttribute
     {
+        // Nothing reads the values back: no registration runs on these machines.
         public ProvideToolsOptionsPageVisibilityAttribute(
             string categoryName, string pageName, string commandUIGuid)
         {
-            mCategoryName = categoryName;
-            mPageName = pageName;
-            mCommandUIGuid = new Guid(commandUIGuid);
         }
-
-        public string CategoryName
-        {
-            get { return mCategoryName; }
-        }
-
-        public string PageName
-        {
-            get { return mPageName; }
-        }
-
-        public Guid CommandUIGuid
-        {
-            get { return mCommandUIGuid; }
-        }
-
-        string mCategoryName;
-        string mPageName;
-        Guid mCommandUIGuid;
     }
 }

@@ -1,7 +1,6 @@
 // Working replacement for the version-control client: tells which revision last changed each
 // line of a file.
 using System;
-using System.Collections.Generic;
 
 using Codice.Client.Commands;
 

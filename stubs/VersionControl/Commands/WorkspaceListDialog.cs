@@ -1,6 +1,5 @@
 // Working replacement for the version-control client: the dialog that picks one of the store's
 // workspaces.
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;

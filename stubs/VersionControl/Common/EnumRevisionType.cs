@@ -1,6 +1,4 @@
 // Working replacement for the version-control client: the kind of content an item holds.
-using System;
-
 namespace Codice.CM.Common
 {
     public enum EnumRevisionType

@@ -1,7 +1,5 @@
 // Working replacement for the version-control client: a workspace, a folder on disk linked to a
 // repository of the store by its marker folder.
-using System;
-
 namespace Codice.CM.Common
 {
     public class WorkspaceInfo

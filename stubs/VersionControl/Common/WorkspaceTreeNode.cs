@@ -1,6 +1,4 @@
 // Working replacement for the version-control client: what a workspace knows of one of its items.
-using System;
-
 namespace Codice.CM.Common
 {
     /// <summary>

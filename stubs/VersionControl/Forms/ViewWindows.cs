@@ -1,69 +1,65 @@
 // Working replacement for the version-control client: its tool windows. The package only names
 // them in its registration attributes, and the views themselves belong to the GUI library, so
-// each is an empty pane.
-using System;
-
-using Microsoft.VisualStudio.Shell;
-
+// each is an empty class.
 namespace PlasticTool.Forms
 {
-    public class ItemViewWindow : ToolWindowPane
+    public class ItemViewWindow
     {
     }
 
-    public class PendingChangesViewWindow : ToolWindowPane
+    public class PendingChangesViewWindow
     {
     }
 
-    public class WorkspaceWorkingInfoViewWindow : ToolWindowPane
+    public class WorkspaceWorkingInfoViewWindow
     {
     }
 
-    public class RepositoryViewWindow : ToolWindowPane
+    public class RepositoryViewWindow
     {
     }
 
-    public class History3DViewWindow : ToolWindowPane
+    public class History3DViewWindow
     {
     }
 
-    public class PopupViewWindow : ToolWindowPane
+    public class PopupViewWindow
     {
     }
 
-    public class DiffViewWindow : ToolWindowPane
+    public class DiffViewWindow
     {
     }
 
-    public class AnnotateViewWindow : ToolWindowPane
+    public class AnnotateViewWindow
     {
     }
 
-    public class MethodHistoryViewWindow : ToolWindowPane
+    public class MethodHistoryViewWindow
     {
     }
 
-    public class BaseViewWindow : ToolWindowPane
+    public class BaseViewWindow
     {
     }
 
-    public class BranchViewWindow : ToolWindowPane
+    public class BranchViewWindow
     {
     }
 
-    public class BranchExplorerViewWindow : ToolWindowPane
+    public class BranchExplorerViewWindow
     {
     }
 
-    public class ChangesetViewWindow : ToolWindowPane
+    public class ChangesetViewWindow
     {
     }
 
-    public class HistoryViewWindow : ToolWindowPane
+    public class HistoryViewWindow
     {
     }
 
-    public class LabelViewWindow : ToolWindowPane
+    public class LabelViewWindow
     {
     }
 }

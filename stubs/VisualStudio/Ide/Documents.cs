@@ -93,7 +93,7 @@ namespace VisualStudio.Ide
 
             Document document = Find(pszMkDocument);
             if (document == null)
-                return HResult.S_FALSE;
+                return VSConstants.S_FALSE;
 
             FindItem(pszMkDocument, out ppHier, out pitemid);
             ppunkDocData = Marshal.GetIUnknownForObject(document.DocData);
@@ -159,16 +159,6 @@ namespace VisualStudio.Ide
         internal readonly object View;
         internal readonly object DocData;
 
-        internal int CaretLine
-        {
-            get { return mLine; }
-        }
-
-        internal Form Window
-        {
-            get { return mForm; }
-        }
-
         internal void CloseWindow()
         {
             if (mForm != null)
@@ -229,27 +219,12 @@ namespace VisualStudio.Ide
             return VSConstants.S_OK;
         }
 
-        public int CloseFrame(uint grfSaveOptions)
-        {
-            mHost.Documents.Close(this);
-            return VSConstants.S_OK;
-        }
-
         public int GetProperty(int propid, out object pvar)
         {
             switch (propid)
             {
                 case (int)__VSFPROPID.VSFPROPID_DocView:
                     pvar = View;
-                    return VSConstants.S_OK;
-                case (int)__VSFPROPID.VSFPROPID_DocData:
-                    pvar = DocData;
-                    return VSConstants.S_OK;
-                case (int)__VSFPROPID.VSFPROPID_pszMkDocument:
-                    pvar = Path;
-                    return VSConstants.S_OK;
-                case (int)__VSFPROPID.VSFPROPID_Caption:
-                    pvar = Caption;
                     return VSConstants.S_OK;
             }
             pvar = null;

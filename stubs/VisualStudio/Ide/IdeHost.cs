@@ -665,7 +665,6 @@ namespace VisualStudio.Ide
     // HRESULTs the stand-in returns beyond those VSConstants holds.
     static class HResult
     {
-        public const int S_FALSE = 1;
         public const int DISP_E_MEMBERNOTFOUND = unchecked((int)0x80020003);
     }
 }

@@ -172,7 +172,6 @@ namespace VisualStudio.Ide
                     pvar = item.IsFolder;
                     return VSConstants.S_OK;
                 case (int)__VSHPROPID.VSHPROPID_Name:
-                case (int)__VSHPROPID.VSHPROPID_Caption:
                     pvar = itemid == VSConstants.VSITEMID_ROOT ? Name : Path.GetFileName(item.Path);
                     return VSConstants.S_OK;
             }

@@ -1,6 +1,5 @@
 // Stand-in for the IDE (Visual Studio): IVsTrackProjectDocuments2, through which the IDE asks
 // before a project's file is added, removed or renamed and tells after it was.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

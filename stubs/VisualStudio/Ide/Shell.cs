@@ -52,7 +52,6 @@ namespace VisualStudio.Ide
             switch (propid)
             {
                 case (int)__VSSPROPID.VSSPROPID_IsInCommandLineMode:
-                case (int)__VSSPROPID.VSSPROPID_Zombie:
                     pvar = false;
                     return VSConstants.S_OK;
             }
@@ -90,13 +89,11 @@ namespace VisualStudio.Ide
         public int RegisterEditor(ref Guid rguidEditor, IVsEditorFactory pVsPF, out uint pdwCookie)
         {
             pdwCookie = ++mLastCookie;
-            mEditors[pdwCookie] = pVsPF;
             return VSConstants.S_OK;
         }
 
         public int UnregisterEditor(uint dwCookie)
         {
-            mEditors.Remove(dwCookie);
             return VSConstants.S_OK;
         }
 
@@ -145,11 +142,6 @@ namespace VisualStudio.Ide
             return 1;
         }
 
-        public int FRevokeComponent(uint dwComponentID)
-        {
-            return mComponents.Remove(dwComponentID) ? 1 : 0;
-        }
-
         #endregion
 
         IdeHost mHost;
@@ -157,6 +149,5 @@ namespace VisualStudio.Ide
         uint mLastCookie;
         Dictionary<uint, KeyValuePair<Guid, IOleServiceProvider>> mProffered = new Dictionary<uint, KeyValuePair<Guid, IOleServiceProvider>>();
         Dictionary<uint, IOleComponent> mComponents = new Dictionary<uint, IOleComponent>();
-        Dictionary<uint, IVsEditorFactory> mEditors = new Dictionary<uint, IVsEditorFactory>();
     }
 }

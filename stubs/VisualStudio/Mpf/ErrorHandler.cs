@@ -1,6 +1,5 @@
 // Stand-in for the IDE's managed package framework (MPF): ErrorHandler, which turns the HRESULTs
 // the interop interfaces return into exceptions.
-using System;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.VisualStudio

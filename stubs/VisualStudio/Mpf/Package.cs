@@ -16,10 +16,6 @@ namespace Microsoft.VisualStudio.Shell
 {
     public abstract class Package : IVsPackage, IServiceContainer, IServiceProvider, IOleCommandTarget
     {
-        protected Package()
-        {
-        }
-
         /// <summary>
         /// A service of the IDE, asked through the site of the package sited last, for code that
         /// holds no service provider of its own.
@@ -77,8 +73,7 @@ namespace Microsoft.VisualStudio.Shell
             if (serviceType == null)
                 throw new ArgumentNullException("serviceType");
 
-            if (serviceType == typeof(IMenuCommandService)
-                || serviceType == typeof(OleMenuCommandService))
+            if (serviceType == typeof(IMenuCommandService))
             {
                 if (mMenuService == null)
                     mMenuService = new OleMenuCommandService(this);
@@ -147,20 +142,14 @@ namespace Microsoft.VisualStudio.Shell
             throw new NotSupportedException("Only service instances can be added to the package.");
         }
 
-        public void RemoveService(Type serviceType)
+        void IServiceContainer.RemoveService(Type serviceType)
         {
-            RemoveService(serviceType, false);
+            throw new NotSupportedException("The package removes no services.");
         }
 
-        // A promoted service is always revoked from the IDE as well, whatever promote says, so
-        // the IDE never hands out a service the package dropped.
-        public void RemoveService(Type serviceType, bool promote)
+        void IServiceContainer.RemoveService(Type serviceType, bool promote)
         {
-            if (serviceType == null)
-                throw new ArgumentNullException("serviceType");
-
-            mServices.Remove(serviceType);
-            RevokeService(serviceType);
+            throw new NotSupportedException("The package removes no services.");
         }
 
         protected void RegisterEditorFactory(IVsEditorFactory factory)
@@ -266,7 +255,7 @@ namespace Microsoft.VisualStudio.Shell
 
         public int Exec(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
-            OleMenuCommandService menuService = GetService(typeof(OleMenuCommandService)) as OleMenuCommandService;
+            OleMenuCommandService menuService = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
             return menuService.Exec(ref pguidCmdGroup, nCmdID, nCmdexecopt, pvaIn, pvaOut);
         }
 
@@ -274,7 +263,7 @@ namespace Microsoft.VisualStudio.Shell
         // without hiding this one.
         int IOleCommandTarget.QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText)
         {
-            OleMenuCommandService menuService = GetService(typeof(OleMenuCommandService)) as OleMenuCommandService;
+            OleMenuCommandService menuService = GetService(typeof(IMenuCommandService)) as OleMenuCommandService;
             return menuService.QueryStatus(ref pguidCmdGroup, cCmds, prgCmds, pCmdText);
         }
 

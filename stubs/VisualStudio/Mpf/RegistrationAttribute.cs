@@ -5,8 +5,8 @@ using System;
 namespace Microsoft.VisualStudio.Shell
 {
     /// <summary>
-    /// Nothing registers packages on these machines, so the attributes only carry their values
-    /// for whoever reads them by reflection.
+    /// Nothing registers packages on these machines, so an attribute keeps a value only where it
+    /// is read back by reflection or set through a named property.
     /// </summary>
     public abstract class RegistrationAttribute : Attribute
     {

@@ -6,20 +6,13 @@ namespace Microsoft.VisualStudio.Shell
 {
     public enum VsDockStyle
     {
-        none = 0,
         MDI = 1,
-        Float = 2,
-        Linked = 3,
-        Tabbed = 4,
-        AlwaysFloat = 5
+        Tabbed = 4
     }
 
     public enum ToolWindowOrientation
     {
-        none = 0,
-        Top = 1,
         Left = 2,
-        Right = 3,
         Bottom = 4
     }
 
@@ -40,15 +33,7 @@ namespace Microsoft.VisualStudio.Shell
     {
         public DefaultRegistryRootAttribute(string root)
         {
-            mRoot = root;
         }
-
-        public string Root
-        {
-            get { return mRoot; }
-        }
-
-        string mRoot;
     }
 
     // The GUID names the UI context in which the IDE loads the package unasked.
@@ -57,15 +42,7 @@ namespace Microsoft.VisualStudio.Shell
     {
         public ProvideAutoLoadAttribute(string cmdUiContextGuid)
         {
-            mLoadGuid = new Guid(cmdUiContextGuid);
         }
-
-        public Guid LoadGuid
-        {
-            get { return mLoadGuid; }
-        }
-
-        Guid mLoadGuid;
     }
 
     // Strings starting with '#' name string resources of the package.
@@ -75,30 +52,6 @@ namespace Microsoft.VisualStudio.Shell
         public InstalledProductRegistrationAttribute(bool useInterface, string productName,
             string productDetails, string productId)
         {
-            mUseInterface = useInterface;
-            mProductName = productName;
-            mProductDetails = productDetails;
-            mProductId = productId;
-        }
-
-        public bool UseInterface
-        {
-            get { return mUseInterface; }
-        }
-
-        public string ProductName
-        {
-            get { return mProductName; }
-        }
-
-        public string ProductDetails
-        {
-            get { return mProductDetails; }
-        }
-
-        public string ProductId
-        {
-            get { return mProductId; }
         }
 
         public short IconResourceID
@@ -107,10 +60,6 @@ namespace Microsoft.VisualStudio.Shell
             set { mIconResourceID = value; }
         }
 
-        bool mUseInterface;
-        string mProductName;
-        string mProductDetails;
-        string mProductId;
         short mIconResourceID;
     }
 
@@ -120,43 +69,7 @@ namespace Microsoft.VisualStudio.Shell
         public ProvideLoadKeyAttribute(string minimumEdition, string productVersion,
             string productName, string companyName, short resourceId)
         {
-            mMinimumEdition = minimumEdition;
-            mProductVersion = productVersion;
-            mProductName = productName;
-            mCompanyName = companyName;
-            mResourceId = resourceId;
         }
-
-        public string MinimumEdition
-        {
-            get { return mMinimumEdition; }
-        }
-
-        public string ProductVersion
-        {
-            get { return mProductVersion; }
-        }
-
-        public string ProductName
-        {
-            get { return mProductName; }
-        }
-
-        public string CompanyName
-        {
-            get { return mCompanyName; }
-        }
-
-        public short ResourceId
-        {
-            get { return mResourceId; }
-        }
-
-        string mMinimumEdition;
-        string mProductVersion;
-        string mProductName;
-        string mCompanyName;
-        short mResourceId;
     }
 
     // The resource holds the package's compiled command table; the version makes the IDE
@@ -166,22 +79,7 @@ namespace Microsoft.VisualStudio.Shell
     {
         public ProvideMenuResourceAttribute(short resourceID, int version)
         {
-            mResourceID = resourceID;
-            mVersion = version;
         }
-
-        public short ResourceID
-        {
-            get { return mResourceID; }
-        }
-
-        public int Version
-        {
-            get { return mVersion; }
-        }
-
-        short mResourceID;
-        int mVersion;
     }
 
     // Window is the GUID of the IDE window the tool window docks to.
@@ -190,12 +88,6 @@ namespace Microsoft.VisualStudio.Shell
     {
         public ProvideToolWindowAttribute(Type toolType)
         {
-            mToolType = toolType;
-        }
-
-        public Type ToolType
-        {
-            get { return mToolType; }
         }
 
         public VsDockStyle Style
@@ -252,7 +144,6 @@ namespace Microsoft.VisualStudio.Shell
             set { mHeight = value; }
         }
 
-        Type mToolType;
         VsDockStyle mStyle;
         string mWindow;
         ToolWindowOrientation mOrientation;
@@ -269,12 +160,6 @@ namespace Microsoft.VisualStudio.Shell
     {
         public ProvideServiceAttribute(Type serviceType)
         {
-            mServiceType = serviceType;
-        }
-
-        public Type ServiceType
-        {
-            get { return mServiceType; }
         }
 
         public string ServiceName
@@ -283,7 +168,6 @@ namespace Microsoft.VisualStudio.Shell
             set { mServiceName = value; }
         }
 
-        Type mServiceType;
         string mServiceName;
     }
 
@@ -293,21 +177,6 @@ namespace Microsoft.VisualStudio.Shell
     {
         public ProvideEditorFactoryAttribute(Type factoryType, short nameResourceID)
         {
-            mFactoryType = factoryType;
-            mNameResourceID = nameResourceID;
         }
-
-        public Type FactoryType
-        {
-            get { return mFactoryType; }
-        }
-
-        public short NameResourceID
-        {
-            get { return mNameResourceID; }
-        }
-
-        Type mFactoryType;
-        short mNameResourceID;
     }
 }

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 
 using Codice.Client.Commands;
 using Microsoft.VisualStudio;
-using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 
 using SysaVia.PlasticVSPackage.SccPackage.Editors;

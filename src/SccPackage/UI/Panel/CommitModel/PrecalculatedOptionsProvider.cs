@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-
-using SysaVia.PlasticVSPackage.SccPackage.UI;
 
 namespace SysaVia.PlasticVSPackage.SccPackage.UI.Panel.CommitModel
 {

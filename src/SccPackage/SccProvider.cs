@@ -2798,7 +2798,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
             IEnumHierarchies enumHiearchies = null;
             ErrorHandler.ThrowOnFailure(solution.GetProjectEnum(
-                (uint)__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION,
+                (uint)(__VSENUMPROJFLAGS.EPF_LOADEDINSOLUTION | __VSENUMPROJFLAGS.EPF_MATCHTYPE),
                 ref guidSolutionFolder,
                 out enumHiearchies));
 

@@ -176,7 +176,9 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 foreach (string file in files)
                     mOfflineCheckouts.Remove(file);
 
-                ClassLoader.GetSccCommands().Remove(files);
+                // Offline the repository is left as it is, as the question before the removal says.
+                if (mService.IsOnlineStatus)
+                    ClassLoader.GetSccCommands().Remove(files);
             }
             finally
             {
@@ -192,7 +194,8 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 if (mOfflineCheckouts.Remove(oldName))
                     mOfflineCheckouts.Add(newName);
 
-                ClassLoader.GetSccCommands().Move(oldName, newName);
+                if (mService.IsOnlineStatus)
+                    ClassLoader.GetSccCommands().Move(oldName, newName);
             }
             finally
             {

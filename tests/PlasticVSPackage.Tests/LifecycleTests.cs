@@ -17,7 +17,8 @@ namespace PlasticVSPackage.Tests
     public class LifecycleTests
     {
         // A saved controlled solution opens controlled, with its solution folders, and its files
-        // show their statuses before any command; an uncontrolled one gets no section.
+        // show their statuses before any command; an uncontrolled one gets no section. An unbound
+        // project is not taken for a solution folder, so its files get no glyph.
         [Fact]
         public void AControlledSolutionIsSavedWithItsSectionAndOpensControlled()
         {
@@ -27,6 +28,9 @@ namespace PlasticVSPackage.Tests
                 Assert.DoesNotContain("PlasticSccProperties", File.ReadAllText(test.Solution));
 
                 test.AddAll();
+                test.Answers.Enqueue("row 3");
+                test.Answers.Enqueue("click Unbind");
+                test.Run("ChangeSourceControl");
                 test.Ide.SaveAll();
                 string text = File.ReadAllText(test.Solution);
                 Assert.Contains("GlobalSection(PlasticSccProperties) = preSolution", text);
@@ -44,6 +48,7 @@ namespace PlasticVSPackage.Tests
                 Assert.True(service.IsProjectControlled(SolutionFolder(test)));
                 Assert.Contains("shown=CHECKEDIN", test.Glyph("Sol.sln"));
                 Assert.Contains("glyph=CHECKEDIN status=CONTROLLED shown=CHECKEDIN", test.Glyph("App/Program.cs"));
+                Assert.Contains("shown=-", test.Glyph("Lib/Lib.cs"));
             }
         }
 
@@ -77,7 +82,8 @@ namespace PlasticVSPackage.Tests
         }
 
         // Online the file goes from the repository too; when the store is out of reach or the
-        // provider is offline the user is asked, and Yes keeps the file.
+        // provider is offline the user is asked, and Yes keeps the file. Offline, No removes it
+        // from disk and leaves the repository as it is.
         [Fact]
         public void DeletingAControlledFileRemovesItInTheRepositoryUnlessTheUserStopsIt()
         {
@@ -101,6 +107,11 @@ namespace PlasticVSPackage.Tests
                 Assert.Contains(Resources.CannotRemoveOffline, test.Dialogs.Last());
                 Assert.True(File.Exists(test.PathOf("App/Program.cs")));
                 Assert.True(InStore(test, "App/Program.cs"));
+
+                test.Answers.Enqueue("click No");
+                Assert.True(test.Ide.Delete("App/Program.cs"));
+                Assert.False(File.Exists(test.PathOf("App/Program.cs")));
+                Assert.True(InStore(test, "App/Program.cs"));
             }
         }
 
@@ -119,6 +130,15 @@ namespace PlasticVSPackage.Tests
                 Assert.Equal("gui: RefreshItemsView", test.GuiLines("gui: RefreshItemsView"));
                 // The tree shows the glyph the provider gives.
                 Assert.Matches("glyph=(\\S+) .* shown=\\1 tip=" + Resources.PendingForAdd, test.Glyph("App/New.cs"));
+
+                // Offline the rename stays on disk, and the repository keeps the old name.
+                GoOffline(test);
+                test.Answers.Enqueue("click No");
+                Assert.True(test.Ide.Rename("Lib/Renamed.cs", "Lib/Offline.cs"));
+                Assert.Contains(Resources.CannotMoveOffline, test.Dialogs.Last());
+                Assert.True(File.Exists(test.PathOf("Lib/Offline.cs")));
+                Assert.True(InStore(test, "Lib/Renamed.cs"));
+                Assert.False(InStore(test, "Lib/Offline.cs"));
             }
         }
 

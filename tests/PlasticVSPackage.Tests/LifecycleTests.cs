@@ -142,30 +142,41 @@ namespace PlasticVSPackage.Tests
             }
         }
 
-        // The options written are those read back; an empty stream or another tag changes nothing.
+        // Disconnecting saves the user options, and the solution saves them again as it closes;
+        // at the next open the offline state and checkouts come back. A stream that is empty or
+        // under another format tag fails to read, and the solution still opens.
         [Fact]
-        public void UserOptionsKeepTheConnectedStateAndTheOfflineCheckouts()
+        public void UserOptionsKeepTheConnectedStateAndTheOfflineCheckoutsAcrossAnOpen()
         {
             using (TestIde test = new TestIde())
             {
                 test.AddAll();
+                string options = test.PathOf("Sol.suo");
+                GoOffline(test);
+                Assert.True(File.Exists(options));
+                test.Run("Checkout", "App/Program.cs");
+                test.Ide.CloseSolution();
+
+                // The service keeps its state across solutions, so it starts afresh as in a new
+                // process.
                 SccProviderService service = Service(test);
-                string program = test.PathOf("App/Program.cs");
-                byte[] offline = Options("PlasticSccUserOptions.1", false, program);
-
-                ReleasedAfter(() => test.Package.ReadUserOptions(new OleStream(offline), "PlasticSccProvider"));
+                service.IsOnlineStatus = true;
+                service.ClearOfflineCheckouts();
+                test.Ide.OpenSolution(test.Solution);
                 Assert.False(service.IsOnlineStatus);
+                Assert.Equal(new[] { test.PathOf("App/Program.cs") }, service.GetSolutionUserOptions().offlineCheckouts);
                 Assert.Contains("status=CHECKEDOUT", test.Glyph("App/Program.cs"));
+                test.Ide.CloseSolution();
 
-                ReleasedAfter(() => test.Package.ReadUserOptions(new OleStream(new byte[0]), "PlasticSccProvider"));
-                byte[] otherTag = Options("PlasticSccUserOptions.0", true, null);
-                ReleasedAfter(() => test.Package.ReadUserOptions(new OleStream(otherTag), "PlasticSccProvider"));
-                Assert.False(service.IsOnlineStatus);
-                Assert.Contains("status=CHECKEDOUT", test.Glyph("App/Program.cs"));
-
-                OleStream written = new OleStream(new byte[0]);
-                ReleasedAfter(() => test.Package.WriteUserOptions(written, "PlasticSccProvider"));
-                Assert.Equal(offline, written.Bytes);
+                foreach (byte[] stream in new[] { new byte[0], Options("PlasticSccUserOptions.0") })
+                {
+                    File.WriteAllText(options, "PlasticSccProvider=" + Convert.ToBase64String(stream));
+                    test.Gui.GetStringBuilder().Clear();
+                    test.Ide.OpenSolution(test.Solution);
+                    Assert.Equal("ReadUserOptions PlasticSccProvider: 0x80004003", test.GuiLines("ReadUserOptions"));
+                    Assert.Equal(test.Solution, test.Ide.SolutionFile);
+                    test.Ide.CloseSolution();
+                }
             }
         }
 
@@ -233,101 +244,16 @@ namespace PlasticVSPackage.Tests
                 .Any(d => Path.GetFileName(d) == item);
         }
 
-        static byte[] Options(string tag, bool connected, string checkout)
+        // User options under the tag, as the package's layout has it: connected, no checkouts.
+        static byte[] Options(string tag)
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream, Encoding.UTF8);
             writer.Write(tag);
-            writer.Write(connected);
-            writer.Write(checkout == null ? -1 : 1);
-            if (checkout != null)
-                writer.Write(checkout);
+            writer.Write(true);
+            writer.Write(-1);
             writer.Flush();
             return stream.ToArray();
-        }
-
-        // The user-option methods end with Marshal.ReleaseComObject, which Mono refuses for the
-        // test's managed stream (GAPS.md section 4) after the work is done.
-        static void ReleasedAfter(Action work)
-        {
-            Assert.Throws<ArgumentException>(work);
-        }
-
-        /// <summary>
-        /// The OLE stream the IDE hands the user-option methods, over memory.
-        /// </summary>
-        class OleStream : IStream
-        {
-            public OleStream(byte[] content)
-            {
-                mStream.Write(content, 0, content.Length);
-                mStream.Position = 0;
-            }
-
-            public byte[] Bytes
-            {
-                get { return mStream.ToArray(); }
-            }
-
-            public void Read(byte[] pv, uint cb, out uint pcbRead)
-            {
-                pcbRead = (uint)mStream.Read(pv, 0, (int)cb);
-            }
-
-            public void Write(byte[] pv, uint cb, out uint pcbWritten)
-            {
-                mStream.Write(pv, 0, (int)cb);
-                pcbWritten = cb;
-            }
-
-            public void Seek(LARGE_INTEGER dlibMove, uint dwOrigin, ULARGE_INTEGER[] plibNewPosition)
-            {
-                long position = mStream.Seek(dlibMove.QuadPart, (SeekOrigin)dwOrigin);
-                if (plibNewPosition != null)
-                    plibNewPosition[0].QuadPart = (ulong)position;
-            }
-
-            public void SetSize(ULARGE_INTEGER libNewSize)
-            {
-                mStream.SetLength((long)libNewSize.QuadPart);
-            }
-
-            public void Stat(STATSTG[] pstatstg, uint grfStatFlag)
-            {
-                pstatstg[0].cbSize.QuadPart = (ulong)mStream.Length;
-            }
-
-            public void Clone(out IStream ppstm)
-            {
-                throw new NotImplementedException();
-            }
-
-            public void Commit(uint grfCommitFlags)
-            {
-                throw new NotImplementedException();
-            }
-
-            public void CopyTo(IStream pstm, ULARGE_INTEGER cb, ULARGE_INTEGER[] pcbRead, ULARGE_INTEGER[] pcbWritten)
-            {
-                throw new NotImplementedException();
-            }
-
-            public void LockRegion(ULARGE_INTEGER libOffset, ULARGE_INTEGER cb, uint dwLockType)
-            {
-                throw new NotImplementedException();
-            }
-
-            public void Revert()
-            {
-                throw new NotImplementedException();
-            }
-
-            public void UnlockRegion(ULARGE_INTEGER libOffset, ULARGE_INTEGER cb, uint dwLockType)
-            {
-                throw new NotImplementedException();
-            }
-
-            MemoryStream mStream = new MemoryStream();
         }
     }
 }

@@ -22,9 +22,8 @@ using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
 namespace VisualStudio.Ide
 {
     /// <summary>
-    /// One IDE with one package. It offers no SVsSolutionPersistence: the package releases what
-    /// it is given there with Marshal.ReleaseComObject, which Mono refuses for a managed object.
-    /// Relative paths given to the methods are taken from the solution's folder.
+    /// One IDE with one package. Relative paths given to the methods are taken from the
+    /// solution's folder.
     /// </summary>
     public class IdeHost : IOleServiceProvider
     {
@@ -171,12 +170,17 @@ namespace VisualStudio.Ide
         }
 
         /// <summary>
-        /// Writes the package's solution section; the values written, or null when the section
-        /// was removed.
+        /// Writes the package's solution section, then its user options; the values of the
+        /// section, or null when the section was removed.
         /// </summary>
         public IList<KeyValuePair<string, string>> SaveAll()
         {
-            return Command(() => mSolution.SaveProps());
+            return Command(() =>
+            {
+                IList<KeyValuePair<string, string>> values = mSolution.SaveProps();
+                mSolution.SaveUserOptions();
+                return values;
+            });
         }
 
         /// <summary>
@@ -494,6 +498,13 @@ namespace VisualStudio.Ide
 
         int IOleServiceProvider.QueryService(ref Guid guidService, ref Guid riid, out IntPtr ppvObject)
         {
+            // The package releases the persistence it asks for, so each request gets a new one.
+            if (guidService == typeof(SVsSolutionPersistence).GUID)
+            {
+                ppvObject = mSolution.NewPersistence();
+                return VSConstants.S_OK;
+            }
+
             object service;
             if (mServices.TryGetValue(guidService, out service))
             {

@@ -582,6 +582,14 @@ namespace SysaVia.PlasticVSPackage
 
         protected override void Dispose(bool disposing)
         {
+            // The component is revoked first, so the manager calls the disposed package no more.
+            if (mComponentId != 0)
+            {
+                OLEInterop.IOleComponentManager mgr = GetService(typeof(OLEInterop.SOleComponentManager)) as OLEInterop.IOleComponentManager;
+                mgr.FRevokeComponent(mComponentId);
+                mComponentId = 0;
+            }
+
             // The provider is disposed before the base package.
             mSccProvider.Dispose(disposing);
             base.Dispose(disposing);
@@ -893,8 +901,12 @@ namespace SysaVia.PlasticVSPackage
             // The factory is also offered as IPlasticEditorFactory so other code can reach it.
             AddService(typeof(IPlasticEditorFactory), annotateFactory);
 
-            // This lets the library open files in the IDE through OpenEditor.
-            ClassLoader.GetLibPlasticAccess().RegisterOpenFileHandler(OpenEditor);
+            // This lets the library open files in the IDE through OpenEditor, when it is there.
+            ILibPlasticAccess aux = ClassLoader.GetLibPlasticAccess();
+            if (aux != null)
+            {
+                aux.RegisterOpenFileHandler(OpenEditor);
+            }
         }
 
         private void OpenEditor(string path)

@@ -566,8 +566,8 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             WorkspaceTreeNode workspaceTreeNode = mSccProviderService.GetWorkspaceTreeNode(nodeName);
 
             // Workspace data decides first; the file system is consulted only for paths the
-            // workspace does not know.
-            if (workspaceTreeNode != null)
+            // workspace does not know or holds as private (no revision info).
+            if ((workspaceTreeNode != null) && (workspaceTreeNode.RevInfo != null))
             {
                 return (workspaceTreeNode.RevInfo.Type == EnumRevisionType.Directory);
             }

@@ -1608,7 +1608,11 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             uint ID;
             IntPtr cookie = IntPtr.Zero;
             uint Flags;
-            int hr = rdt.FindAndLockDocument((uint)_VSRDTFLAGS.RDT_EditLock, fileName, out hier, out ID, out cookie, out Flags);
+            // RDT_NoLock looks the document up without keeping it open; the document data comes
+            // back as a counted reference.
+            int hr = rdt.FindAndLockDocument((uint)_VSRDTFLAGS.RDT_NoLock, fileName, out hier, out ID, out cookie, out Flags);
+            if (cookie != IntPtr.Zero)
+                Marshal.Release(cookie);
 
             hr = sol.SaveSolutionElement((uint)__VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty, null, Flags);
 

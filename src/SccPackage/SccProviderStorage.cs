@@ -28,7 +28,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
         public SourceControlStatus GetStatusFromWorkspaceTreeNode(string file, WorkspaceTreeNode node)
         {
-            if (node == null)
+            if (node == null || node.RevInfo == null)
                 return SourceControlStatus.scsUncontrolled;
 
             // A file checked out offline shows as checked out, so it stays editable until the

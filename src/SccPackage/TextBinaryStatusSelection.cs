@@ -20,7 +20,8 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
         /// <summary>
         /// Combines the type flags of all files, and an empty list yields None. Any file without a
-        /// workspace node returns Private at once, dropping the flags from earlier files.
+        /// workspace node or revision info returns Private at once, dropping the flags from
+        /// earlier files.
         /// </summary>
         private TextBinaryStatus GetFromSelection()
         {
@@ -30,7 +31,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             {
                 WorkspaceTreeNode wkFileInfo = mSccService.GetWorkspaceTreeNode(fileName);
 
-                if (wkFileInfo == null)
+                if ((wkFileInfo == null) || (wkFileInfo.RevInfo == null))
                     return TextBinaryStatus.Private;
 
                 if (wkFileInfo.RevInfo.Type == EnumRevisionType.Binary)

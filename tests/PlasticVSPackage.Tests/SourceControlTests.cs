@@ -298,7 +298,8 @@ namespace PlasticVSPackage.Tests
             }
         }
 
-        // Latched only when every selected file has that type; one private file hides both.
+        // Latched only when every selected file has that type; one private file (a node without
+        // revision info) hides both.
         [Fact]
         public void TypeCommandsFollowTheSelectionsTypes()
         {

@@ -212,8 +212,8 @@ namespace PlasticSCM.PlasticVSExtensibility.Commands
         }
 
         /// <summary>
-        /// The item as this workspace loaded it, or null for a path outside any workspace, not
-        /// loaded, or gone from the repository. The repository has the last word when it can be
+        /// The item as this workspace loaded it; a node without revision info for a private item
+        /// on disk; null for a path outside any workspace, missing, or gone from the repository. The repository has the last word when it can be
         /// reached, so a removal or a type change made from another workspace shows here; when
         /// it cannot, the workspace's own record answers, so work can go on offline.
         /// </summary>
@@ -231,7 +231,12 @@ namespace PlasticSCM.PlasticVSExtensibility.Commands
             string itemPath = marker.GetItemPath(fullPath);
             LoadedItem loaded = marker.GetItem(itemPath);
             if (loaded == null)
-                return null;
+            {
+                if (!File.Exists(fullPath) && !Directory.Exists(fullPath))
+                    return null;
+                return new WorkspaceTreeNode(fullPath, null,
+                    new RepSpec(marker.RepositoryName, Repository.GetStorePath()), false);
+            }
 
             EnumRevisionType type = loaded.Type;
             Repository repository = Repository.TryOpen(marker.RepositoryName);

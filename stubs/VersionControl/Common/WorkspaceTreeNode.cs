@@ -2,8 +2,8 @@
 namespace Codice.CM.Common
 {
     /// <summary>
-    /// A controlled item as loaded in a workspace. Private paths get no node at all, so a node
-    /// always carries its revision and repository.
+    /// An item as a workspace knows it: a controlled one carries the revision loaded, a private
+    /// one (on disk in the workspace, never loaded from the repository) no revision info.
     /// </summary>
     public class WorkspaceTreeNode
     {

@@ -142,6 +142,11 @@ namespace VisualStudio.Ide
             return 1;
         }
 
+        public int FRevokeComponent(uint dwComponentID)
+        {
+            return mComponents.Remove(dwComponentID) ? 1 : 0;
+        }
+
         #endregion
 
         IdeHost mHost;

@@ -213,9 +213,10 @@ namespace PlasticSCM.PlasticVSExtensibility.Commands
 
         /// <summary>
         /// The item as this workspace loaded it; a node without revision info for a private item
-        /// on disk; null for a path outside any workspace, missing, or gone from the repository. The repository has the last word when it can be
-        /// reached, so a removal or a type change made from another workspace shows here; when
-        /// it cannot, the workspace's own record answers, so work can go on offline.
+        /// on disk; null for a path outside any workspace, missing, or gone from the repository.
+        /// The repository has the last word when it can be reached, so a removal or a type change
+        /// made from another workspace shows here; when it cannot, the workspace's own record
+        /// answers, so work can go on offline.
         /// </summary>
         public WorkspaceTreeNode GetWorkspaceTreeNode(string path)
         {
@@ -230,12 +231,12 @@ namespace PlasticSCM.PlasticVSExtensibility.Commands
             WorkspaceMarker marker = WorkspaceMarker.Load(root);
             string itemPath = marker.GetItemPath(fullPath);
             LoadedItem loaded = marker.GetItem(itemPath);
+            RepSpec repSpec = new RepSpec(marker.RepositoryName, Repository.GetStorePath());
             if (loaded == null)
             {
                 if (!File.Exists(fullPath) && !Directory.Exists(fullPath))
                     return null;
-                return new WorkspaceTreeNode(fullPath, null,
-                    new RepSpec(marker.RepositoryName, Repository.GetStorePath()), false);
+                return new WorkspaceTreeNode(fullPath, null, repSpec, false);
             }
 
             EnumRevisionType type = loaded.Type;
@@ -248,9 +249,7 @@ namespace PlasticSCM.PlasticVSExtensibility.Commands
             }
 
             return new WorkspaceTreeNode(fullPath,
-                new RevInfo(loaded.Revision, type),
-                new RepSpec(marker.RepositoryName, Repository.GetStorePath()),
-                loaded.CheckedOut);
+                new RevInfo(loaded.Revision, type), repSpec, loaded.CheckedOut);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ using SysaVia.PlasticVSPackage;
 
 namespace PlasticVSPackage.Tests
 {
-    // Issue 4: the package's dialogs and windows, answered through the fixture's Answers queue.
+    // The package's dialogs and windows, answered through the fixture's Answers queue.
     public class DialogTests
     {
         // The solution row comes first with its prefix; each project shows its binding and path,

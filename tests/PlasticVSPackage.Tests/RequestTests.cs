@@ -9,7 +9,7 @@ using SysaVia.PlasticVSPackage;
 
 namespace PlasticVSPackage.Tests
 {
-    // Issue 5: what the package sends to the client's GUI and the IDE, the calls the GUI makes on
+    // What the package sends to the client's GUI and the IDE, the calls the GUI makes on
     // the package, and the command states.
     public class RequestTests
     {

@@ -13,7 +13,7 @@ using SysaVia.PlasticVSPackage.SccPackage;
 
 namespace PlasticVSPackage.Tests
 {
-    // Issue 3: the source-control work on files, through the package's commands and provider
+    // The source-control work on files, through the package's commands and provider
     // service as the IDE stand-in calls them; the replacement's commands look at the result.
     public class SourceControlTests
     {

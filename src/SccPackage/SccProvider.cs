@@ -534,7 +534,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
         private OLECMDF QueryStatus_DirsInSelection()
         {
-            if ((!IsThereASolution()))
+            if (!IsThereASolution())
             {
                 return OLECMDF.OLECMDF_INVISIBLE;
             }
@@ -678,12 +678,12 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             IList<string> selectedFiles = GetSelectedFilesInControlledProjects();
             IList<VSITEMSELECTION> selectedNodes = GetSelectedNodes();
 
-            bool isAnyHierarchySelected = false;
-            GetSelectedHierarchies(selectedNodes, out isAnyHierarchySelected);
+            bool isSolutionSelected = false;
+            GetSelectedHierarchies(selectedNodes, out isSolutionSelected);
 
             // The flag is set when the solution node is in the selection; then the solution itself
             // must be controlled and bound.
-            if (isAnyHierarchySelected)
+            if (isSolutionSelected)
             {
                 if (!mSccProviderService.IsProjectControlled(null) ||
                     !mSccProviderService.HasProjectSccBindings(null))
@@ -753,11 +753,11 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             }
 
             IList<VSITEMSELECTION> selectedNodes = GetSelectedNodes();
-            bool isAnyHierarchySelected = false;
-            Hashtable htHierarchies = GetSelectedHierarchies(selectedNodes, out isAnyHierarchySelected);
+            bool isSolutionSelected = false;
+            Hashtable htHierarchies = GetSelectedHierarchies(selectedNodes, out isSolutionSelected);
 
             // The solution itself being uncontrolled or unbound is enough to offer Add.
-            if (isAnyHierarchySelected)
+            if (isSolutionSelected)
             {
                 if (!mSccProviderService.IsProjectControlled(null) ||
                     !mSccProviderService.HasProjectSccBindings(null))
@@ -924,14 +924,14 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 return OLECMDF.OLECMDF_INVISIBLE;
             }
 
-            bool isAnyHierarchySelected = false;
+            bool isSolutionSelected = false;
 
             IList<VSITEMSELECTION> selectedNodes = GetSelectedNodes();
-            Hashtable htHierarchies = GetSelectedHierarchies(selectedNodes, out isAnyHierarchySelected);
+            Hashtable htHierarchies = GetSelectedHierarchies(selectedNodes, out isSolutionSelected);
             
             // With the solution selected, the solution itself must be controlled before Update is
             // offered.
-            if (isAnyHierarchySelected)
+            if (isSolutionSelected)
             {
                 if (!mSccProviderService.IsProjectControlled(null))
                 {
@@ -1290,27 +1290,25 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 IVsSolution vsSolution =
                     (IVsSolution)GetService(typeof(SVsSolution));
 
-                string solutionPath = fullProjectFilePath;
-
                 int result;
                 if (isSolution)
                 {
-                    result = vsSolution.OpenSolutionFile(0, solutionPath);
+                    result = vsSolution.OpenSolutionFile(0, fullProjectFilePath);
                 }
                 else
                 {
-                    Guid unused = Guid.Empty;
-                    Guid unused2 = Guid.Empty;
+                    Guid projectType = Guid.Empty;
+                    Guid projectIid = Guid.Empty;
                     IntPtr ptr = IntPtr.Zero;
                     // A non-solution file is opened as an existing project through CPF_OPENFILE;
                     // the empty GUIDs let the shell pick the project type.
                     result = vsSolution.CreateProject(
-                        ref unused,
-                        solutionPath,
+                        ref projectType,
+                        fullProjectFilePath,
                         null,
                         null,
                         (uint)__VSCREATEPROJFLAGS.CPF_OPENFILE,
-                        ref unused2,
+                        ref projectIid,
                         out ptr);
                     ErrorHandler.ThrowOnFailure(result);
                 }
@@ -2327,16 +2325,16 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             if (vp.GetMkDocument(selectedItem.itemid, out selectedFileName) == VSConstants.S_OK &&
                 !string.IsNullOrEmpty(selectedFileName))
             {
-                object dmo;
+                object parentItemObject;
 
                 selectedItem.pHier.GetProperty(
                     selectedItem.itemid,
                     (int)__VSHPROPID.VSHPROPID_Parent,
-                    out dmo);
+                    out parentItemObject);
 
                 // The property is boxed as int, so it must be unboxed as int before converting; a
                 // boxed -2, for example, becomes 4294967294, which is VSITEMID_ROOT.
-                uint projectItemId = (uint)(int)dmo;
+                uint projectItemId = (uint)(int)parentItemObject;
 
                 IList<string> projectFiles = GetSccFiles(pscp2, projectItemId);
 
@@ -2384,8 +2382,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 return null;
             }
 
-            string sFolder = Path.GetDirectoryName(sSolutionFileName);
-            return sFolder;
+            return Path.GetDirectoryName(sSolutionFileName);
         }
 
         public string GetSolutionName()
@@ -2463,11 +2460,11 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                 {
                     //It's a relative path. We need to convert into a complete path
                     string solutionPath;
-                    string opts;
+                    string solutionFile;
                     string userOpts;
 
                     if (solution.GetSolutionInfo(
-                        out solutionPath, out opts, out userOpts) == VSConstants.S_OK)
+                        out solutionPath, out solutionFile, out userOpts) == VSConstants.S_OK)
                     {
                         if (!solutionPath.EndsWith("\\"))
                         {

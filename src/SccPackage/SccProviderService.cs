@@ -445,9 +445,9 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                     if (IsProjectControlled(solutionHierarchy))
                     {
                         IVsSccProject2 sccProj2 = (IVsSccProject2)pHierarchy;
-                        this.RegisterSccProject(sccProj2, mSolutionLocation, "", "", mSccProvider.ProviderName);
+                        RegisterSccProject(sccProj2, mSolutionLocation, "", "", mSccProvider.ProviderName);
 
-                        IList<VSITEMSELECTION> allProjs = (IList<VSITEMSELECTION>)new List<VSITEMSELECTION>();
+                        IList<VSITEMSELECTION> allProjs = new List<VSITEMSELECTION>();
 
                         VSITEMSELECTION itemSel = new VSITEMSELECTION();
 
@@ -470,7 +470,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             // then registered and their glyphs refreshed.
             if (mLoadingControlledSolutionLocation.Length > 0)
             {
-                IList<VSITEMSELECTION> allProjs = (IList<VSITEMSELECTION>)new List<VSITEMSELECTION>();
+                IList<VSITEMSELECTION> allProjs = new List<VSITEMSELECTION>();
 
                 RegisterSccProject(null,
                 mLoadingControlledSolutionLocation,
@@ -742,7 +742,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                                     (File.GetAttributes(file) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly;
 
                             if ((fileExists) &&
-                                (isReadOnly == true))
+                                isReadOnly)
                             {
                                 // queryedit = don't check out & tell user -> qedit = false, reload not allowed
 
@@ -1318,7 +1318,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
                     }
                     else
                     {
-                        string projectFolder = mSccProvider.GetProjectFileName(sccProject2);
+                        string projectFile = mSccProvider.GetProjectFileName(sccProject2);
                     }
 
                     int From = rgFirstIndices[projectIdx];
@@ -1328,14 +1328,14 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
                     for (int f = From; f < Until; ++f)
                     {
-                        SourceControlStatus status1 = GetFileStatus(rgszMkOldNames[f]);
-                        SourceControlStatus status2 = GetFileStatus(rgszMkNewNames[f]);
+                        SourceControlStatus oldStatus = GetFileStatus(rgszMkOldNames[f]);
+                        SourceControlStatus newStatus = GetFileStatus(rgszMkNewNames[f]);
 
                         // The storage is renamed only when the old name was controlled and the new
                         // one is not yet known. This stops an already tracked target from being
                         // renamed over.
-                        if ((status1 != SourceControlStatus.scsUncontrolled)
-                         && (status2 == SourceControlStatus.scsUncontrolled))
+                        if ((oldStatus != SourceControlStatus.scsUncontrolled)
+                         && (newStatus == SourceControlStatus.scsUncontrolled))
                         {
                             if (mStorage != null)
                             {
@@ -1497,7 +1497,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             }
 
             {
-                IList<VSITEMSELECTION> allProjs = (IList<VSITEMSELECTION>)new List<VSITEMSELECTION>();
+                IList<VSITEMSELECTION> allProjs = new List<VSITEMSELECTION>();
                 foreach (IVsHierarchy hier in uncontrolledProjects)
                 {
                     VSITEMSELECTION itemSel = new VSITEMSELECTION();
@@ -1554,13 +1554,13 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
             foreach (IVsHierarchy hier in uncontrolledProjects)
             {
-                string projectFolder = Path.GetFullPath(mSccProvider.GetProjectFileName(hier));
+                string projectFile = Path.GetFullPath(mSccProvider.GetProjectFileName(hier));
                 WorkspaceInfo projectWk =
-                    ClassLoader.GetSccCommands().GetWorkspaceFromPath(projectFolder);
+                    ClassLoader.GetSccCommands().GetWorkspaceFromPath(projectFile);
                 if (projectWk == null)
                 {
                     throw new Exception(
-                        string.Format(Resources.ProjectFileOutWorkspace, projectFolder));
+                        string.Format(Resources.ProjectFileOutWorkspace, projectFile));
                 }
             }
         }
@@ -1577,8 +1577,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
         {
             if (mStorage != null)
             {
-                SourceControlStatus status = mStorage.GetFileStatus(filename);
-                return status;
+                return mStorage.GetFileStatus(filename);
             }
 
             return SourceControlStatus.scsUncontrolled;
@@ -1592,7 +1591,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
             // Any result other than S_OK, including S_FALSE, aborts the add so that unsaved files
             // are never added.
-            if (hr != 0)
+            if (hr != Constants.S_OK)
                 return;
 
             mStorage.AddFilesToStorage(filesToAdd);
@@ -1606,17 +1605,17 @@ namespace SysaVia.PlasticVSPackage.SccPackage
 
             IVsHierarchy hier;
             uint ID;
-            IntPtr cookie = IntPtr.Zero;
-            uint Flags;
+            IntPtr punkDocData = IntPtr.Zero;
+            uint docCookie;
             // RDT_NoLock looks the document up without keeping it open; the document data comes
             // back as a counted reference.
-            int hr = rdt.FindAndLockDocument((uint)_VSRDTFLAGS.RDT_NoLock, fileName, out hier, out ID, out cookie, out Flags);
-            if (cookie != IntPtr.Zero)
-                Marshal.Release(cookie);
+            int hr = rdt.FindAndLockDocument((uint)_VSRDTFLAGS.RDT_NoLock, fileName, out hier, out ID, out punkDocData, out docCookie);
+            if (punkDocData != IntPtr.Zero)
+                Marshal.Release(punkDocData);
 
-            hr = sol.SaveSolutionElement((uint)__VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty, null, Flags);
+            hr = sol.SaveSolutionElement((uint)__VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty, null, docCookie);
 
-            if (hr != 0)
+            if (hr != Constants.S_OK)
                 return false;
 
             return true;
@@ -1629,7 +1628,7 @@ namespace SysaVia.PlasticVSPackage.SccPackage
             int hr = sol.SaveSolutionElement((uint)__VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty, null, 0);
 
             // Only S_OK counts as saved, and CheckinFiles relies on that to skip the check-in.
-            if (hr != 0)
+            if (hr != Constants.S_OK)
                 return false;
 
             return true;

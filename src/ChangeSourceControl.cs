@@ -79,7 +79,7 @@ namespace SysaVia.PlasticVSPackage
                     dc.Value = row.Name;
                     r.Cells.Add(dc);
                     dc = new DataGridViewTextBoxCell();
-                    dc.Value = (row.Bound) ? BOUND : NOT_BOUND; ;
+                    dc.Value = (row.Bound) ? BOUND : NOT_BOUND;
                     r.Cells.Add(dc);
                     dc = new DataGridViewTextBoxCell();
                     dc.Value = row.WorkspacePath;

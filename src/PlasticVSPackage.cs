@@ -233,7 +233,7 @@ namespace SysaVia.PlasticVSPackage
                 mSccProvider.HasSccBindings = true;
             }
 
-            return VSConstants.S_OK; ;
+            return VSConstants.S_OK;
         }
 
         public int SaveSolutionProps(IVsHierarchy pHierarchy, IVsSolutionPersistence pPersistence)
@@ -407,8 +407,7 @@ namespace SysaVia.PlasticVSPackage
 
         private SccProviderService GetSccService()
         {
-            SccProviderService sccService = (SccProviderService)mSccProvider.GetService(typeof(SccProviderService));
-            return sccService;
+            return (SccProviderService)mSccProvider.GetService(typeof(SccProviderService));
         }
 
         public bool SolutionHasDirtyProps
